@@ -1,0 +1,75 @@
+using System.Globalization;
+using Brarovo.Front.Api.Devices;
+using Brarovo.Front.Api.Exceptions;
+
+namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
+{
+    internal sealed partial class DatecsCashRegister : ICashRegister
+	{
+		private bool OpenDevice()
+		{
+			PluginContext.Log.InfoFormat(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: started");
+			if (_fP.connected_ToDevice)
+			{
+				if (_fP.CLOSE_CONNECTION() != 0)
+				{
+					PluginContext.Log.Error(string.Format("{0} :: Error code - {1}, Error text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
+					PluginContext.Log.Error(string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
+					throw new DeviceNotStartedException(DatecsCashRegisterPlugin.Resourses.Resource.ResourceManager.GetString("ConnectionFailedString", CultureInfo.CurrentCulture));
+				}
+			}
+			if (_isCom)
+			{
+				PluginContext.Log.Info(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: Connecting by COM to " + (this._comPort) + ", baud is " + (this._baudRate));
+				_errorCode = _fP.set_TransportType(FP3530.TTransportProtocol.itCOM);
+				if (_errorCode != 0)
+				{
+					return false;
+				}
+				_errorCode = _fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate?.ToString()));
+				if (_errorCode != 0)
+				{
+					return false;
+				}
+			}
+			else
+			{
+				PluginContext.Log.Info(string.Format("{0} :: Connecting by TCP/IP to {1}:{2}", System.Reflection.MethodBase.GetCurrentMethod().Name, _ipAddress, _ipPort));
+				_errorCode = _fP.set_TransportType(FP3530.TTransportProtocol.itTCPIP);
+				if (_errorCode != 0)
+				{
+					return false;
+				}
+				_errorCode = _fP.set_TCPIP(_ipAddress, (ushort) this._ipPort);
+				if (_errorCode != 0)
+				{
+					return false;
+				}
+			}
+			_errorCode = _fP.OPEN_CONNECTION();
+			var open_isCorrect = true;
+			if (_errorCode != 0)
+			{
+				StopFiscalPrinterProcess();
+				Init();
+				_errorCode = _fP.OPEN_CONNECTION();
+				if (_errorCode != 0)
+				{
+					open_isCorrect = false;
+				}
+			}
+			if (!open_isCorrect)
+			{
+				PluginContext.Log.Error(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: Connection failed.");
+				PluginContext.Log.Error(string.Format("{0} :: Error code - {1}, Error text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
+				PluginContext.Log.Error(string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
+				Stop();
+				throw new DeviceNotStartedException(DatecsCashRegisterPlugin.Resourses.Resource.ResourceManager.GetString("ConnectionFailedString", CultureInfo.CurrentCulture));
+			}
+
+			PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}) was opened", System.Reflection.MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
+			PluginContext.Log.Info(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: finished.");
+			return open_isCorrect;
+		}
+    }
+}

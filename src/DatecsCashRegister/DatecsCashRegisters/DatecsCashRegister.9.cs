@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using Brarovo.Front.Api.Data.Common;
+using Brarovo.Front.Api.Data.Device;
+using Brarovo.Front.Api.Data.Orders;
+using Brarovo.Front.Api.Data.Payments;
+using Brarovo.Front.Api.Data.View;
+using Brarovo.Front.Api.Devices;
+using Brarovo.Front.Api.DatecsCashRegister.Helpers;
+using Brarovo.Front.Api.DatecsCashRegisterPlugin;
+using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
+using Brarovo.Front.Api.DatecsCashRegisterPlugin.Structures;
+using Brarovo.Front.Api.DatecsCashRegisterPlugin.Structures.Registration;
+using Brarovo.Front.Api.Exceptions;
+using TStatusFlagIndex = FP3530.TStatusFlagIndex;
+
+namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
+{
+    internal sealed partial class DatecsCashRegister : ICashRegister
+    {
+        /// <summary>
+        /// Kills every running process named FR_PROCESS_NAME, not only one started by this plugin,
+        /// and does not wait for them to exit.
+        /// </summary>
+        private static void StopFiscalPrinterProcess()
+        {
+            foreach (var p in Process.GetProcesses())
+                if (p.ProcessName == FR_PROCESS_NAME)
+                    p.Kill();
+        }
+
+        #region Реализация ICashRegister
+
+        public void Stop()
+        {
+            PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + " :: started.");
+            try
+            {
+
+                // With no printer object, nothing is closed and _state is left unchanged.
+                if (_fP != null)
+                {
+                    if (_fP.connected_ToDevice)
+                    {
+                        // The connection is closed before _fP is cleared, so if this throws, the
+                        // handlers below can still read the printer's LastError and LastErrorEx
+                        // codes and texts.
+                        _fP.CLOSE_CONNECTION();
+                    }
+                    _fP = null;
+
+                    PluginContext.Log.Info(string.Format("{0} :: Device: {1} ({2}) was stopped", MethodBase.GetCurrentMethod().Name, DeviceName, _deviceId));
+                    // Off is set only after the close did not throw.
+                    _state = State.Off;
+                }
+            }
+            catch (DeviceException transgressor)
+            {
+                PluginContext.Log.Error(string.Format("{0}: {1} ({2}) was stopped, because printer couldn't be open.", MethodBase.GetCurrentMethod().Name, DeviceName, DeviceId));
+                PluginContext.Log.Error(string.Format("{0} :: Error code - {1}, Error text - {2}", MethodBase.GetCurrentMethod().Name, (int)_fP.LastError, _fP.LastErrorText));
+                PluginContext.Log.Error(
+                    string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name,
+                        (int)_fP.LastErrorEx, _fP.LastErrorExText));
+                PluginContext.Log.Error(transgressor.Message ?? "");
+                _state = State.Failure;
+                // _fP is still set here, so this call tries to close the connection again; if that
+                // succeeds, _state ends as Off rather than Failure.
+                Stop();
+            }
+            catch (Exception transgressor)
+            {
+                PluginContext.Log.Error(
+                    string.Format("{0}: {1} ({2}) internal error.", MethodBase.GetCurrentMethod().Name, DeviceName,
+                        DeviceId));
+                PluginContext.Log.Error(
+                    string.Format("{0} :: Error code - {1}, Error text - {2}", MethodBase.GetCurrentMethod().Name,
+                        (int)_fP.LastError, _fP.LastErrorText));
+                PluginContext.Log.Error(
+                    string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name,
+                        (int)_fP.LastErrorEx, _fP.LastErrorExText));
+                PluginContext.Log.Error(transgressor.Message ?? "");
+                _state = State.Failure;
+                Stop();
+            }
+            PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + " :: finished.");
+
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Extensions
+{
+    internal static class SubStringExtensions
+    {
+        private const int MAX_LENGHT_STRING = 26;
+
+        internal static string SubStrMaxLength(this string str)
+        {
+            if (str?.Length > MAX_LENGHT_STRING)
+            {
+                return str.Substring(0, MAX_LENGHT_STRING);
+            }
+            return str;
+        }
+    }
+}
