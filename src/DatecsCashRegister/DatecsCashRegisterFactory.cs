@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using DatecsCashRegisterTypes = Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisterTypes;
 
 namespace Brarovo.Front.Api.DatecsCashRegister
 {
@@ -99,7 +100,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
             // Characters per line default to 42 and are limited to whole numbers from 10 to 100.
             result.Font0Width = new DeviceNumberSetting
             {
-                Name = nameof(DatecsCashRegisterSettings.Font0Width),
+                Name = nameof(CashRegisterSettings.Font0Width),
                 Value = OFFLINE_FORMAT,
                 Label = Resource.ResourceManager.GetString("SymbolsPerRowString", CultureInfo.CurrentCulture),
                 MaxValue = MaxFont0Width,
@@ -109,7 +110,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
 
             result.OfdProtocolVersion = new DeviceCustomEnumSetting
             {
-                Name = nameof(DatecsCashRegisterSettings.OfdProtocolVersion),
+                Name = nameof(CashRegisterSettings.OfdProtocolVersion),
                 Label = Resource.ResourceManager.GetString("OfdString", CultureInfo.CurrentCulture),
                 Values = new List<DeviceCustomEnumSettingValue>
                 {

@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
 {
     internal sealed class DatecsCashRegisterSettings
     {
-        internal static CashRegisterSettings _deviceSettings = null;
+        internal CashRegisterSettings _deviceSettings = null;
         
         const int MAX_COMPORT_COUNT = 99;
 

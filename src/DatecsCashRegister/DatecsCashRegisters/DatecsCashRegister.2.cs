@@ -21,6 +21,7 @@ using Brarovo.Front.Api.DatecsCashRegister.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Models;
+using DatecsCashRegisterTypes = Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisterTypes;
 
 namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 {

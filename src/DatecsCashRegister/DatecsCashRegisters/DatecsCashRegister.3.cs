@@ -7,7 +7,6 @@ using Brarovo.Front.Api.Data.Organization;
 using Brarovo.Front.Api.DatecsCashRegister.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
-using Brarovo.Front.Api.DatecsCashRegisterPlugin.Devices.DatecsDevice;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Interface;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Resourses;
@@ -144,7 +143,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             }
         }
 
-        private void ProcessPayments(ChequeTask chequeTask, IViewManager viewManager, bool isRefund)
+        private void ProcessPayments(ChequeTask chequeTask, IViewManager viewManager, bool isRefund = false)
         {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} :: started");
             try

@@ -5,7 +5,6 @@ using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Settings;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Data.Security;
-using Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters.Models;
 using Brarovo.Front.Api.DatecsCashRegister.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Models;
 using Brarovo.Front.Api.Devices;

@@ -8,6 +8,7 @@ using Brarovo.Front.Api.DatecsCashRegisterPlugin;
 using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.Exceptions; 
 using System.Globalization;
+using Resourses = Brarovo.Front.Api.DatecsCashRegisterPlugin.Resourses;
 
 namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 {
@@ -35,7 +36,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     Stop();
                     throw new DeviceNotStartedException(Resourses.Resource.ResourceManager.GetString("ConnectionFailedString", CultureInfo.CurrentCulture));
                 }
-                _state = Data.Device.State.Working;
+                _state = Data.Device.State.Started;
                 PluginContext.Log.Info(string.Format($"{MethodBase.GetCurrentMethod()?.Name} :: Device: {DeviceName} ({DeviceId}) was started"));
             }
             catch (DeviceException ex)
@@ -73,8 +74,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             _ipPort = (int)_datecsCashRegisterSettings.DatecsCashIPPort.Value.GetValueOrDefault();
             try
             {
-                _fPType = Type.GetTypeFromProgID(_progID);
-                _fP = Activator.CreateInstance(_fPType);
+                _fP = Microsoft.VisualBasic.Interaction.CreateObject(_progID);
             }
             catch (Exception ex)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Payments;
@@ -10,10 +9,7 @@ using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.DatecsCashRegister.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
-using Brarovo.Front.Api.DatecsCashRegisterPlugin.Structures;
-using Brarovo.Front.Api.DatecsCashRegisterPlugin.Structures.Registration;
 using Brarovo.Front.Api.Exceptions;
-using TStatusFlagIndex = FP3530.TStatusFlagIndex;
 
 namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 {

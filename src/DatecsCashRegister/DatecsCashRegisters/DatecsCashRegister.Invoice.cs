@@ -83,7 +83,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 clientName = chequeTask?.CustomerDetailsInfo?.Name?.SubStrMaxLength() ?? string.Empty;
             }
 
-            FiscalCommand(() => ExecuteReceiptInvoice.PrintClientInfo(_fP, EILType, taxNo, sellerName, receiverName, clientName, EIK, customerAddress));
+            FiscalCommand(() => ExecuteReceiptInvoice.PrintClientInfo(_fP, EILType, EIK, sellerName, receiverName, clientName, taxNo, customerAddress));
 
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} :: finished.");
         }

@@ -1,6 +1,4 @@
 using System;
-using Brarovo.Front.Api.DatecsCashRegisterPlugin.Log;
-using Brarovo.Front.Api.DatecsCashRegisterPlugin.Logger;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Resourses;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Settings;

@@ -1,13 +1,10 @@
 using System;
 using System.Reflection;
 using Microsoft.CSharp.RuntimeBinder;
-using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;
-using Brarovo.Front.Api.Data.Order;
 using Brarovo.Front.Api.DatecsCashRegister.Helpers;
-using Brarovo.Front.Api.DatecsCashRegister.UI;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Resourses;

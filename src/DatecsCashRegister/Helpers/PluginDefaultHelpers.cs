@@ -1,6 +1,6 @@
 using Brarovo.Front.Api.Data.Device.Settings;
 using System.Collections.Generic;
-using static Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegister;
+using static Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters.DatecsCashRegister;
 
 namespace Brarovo.Front.Api.DatecsCashRegister.Helpers
 {

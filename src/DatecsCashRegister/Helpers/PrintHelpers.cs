@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Brarovo.Front.Api.Data.Device.Events;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Newtonsoft.Json;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;

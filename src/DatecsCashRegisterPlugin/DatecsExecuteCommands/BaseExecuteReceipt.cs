@@ -1,6 +1,5 @@
 using Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Resourses;
-using Brarovo.Front.Api.DatecsCashRegister.ReceiptHelpers;
 
 namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands
 {

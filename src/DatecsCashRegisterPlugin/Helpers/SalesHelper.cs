@@ -85,7 +85,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
                 CustomerAccountingReasonCodeInvoice = chequeTask?.CustomerDetailsInfo?.AccountingReasonCode?.Trim() ?? DEFAULT_VALUE,
                 CustomerNameInvoice = chequeTask?.CustomerDetailsInfo?.Name?.Trim() ?? string.Empty,
                 InvoiceNumber = invoiceNumber,
-                DateTime = chequeTask?.OpenTime.ToString("ddMMyyhhmmss"),
+                DateTime = chequeTask?.OpenTime.ToString("ddMMyyHHmmss"),
             };
 
             if (chequeTask?.PrepaymentIds.Count > 0)

@@ -202,7 +202,8 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         /// Inserts the payment entity.
         /// </summary>
         /// <param name="paymentEntity">The payment entity.</param>
-        internal void InsertPaymentEntity(PaymentEntity paymentEntity)
+        // Not named InsertPaymentEntity: LINQ to SQL takes that name for the table's own insert.
+        internal void InsertNewPaymentEntity(PaymentEntity paymentEntity)
         {
             ExecuteDatabaseOperation(() =>
             {

@@ -1,4 +1,3 @@
-using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Orders;
 using System;
 using System.Collections.Generic;
@@ -221,7 +220,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
             using (var lContext = this.GetDataContext())
             {
                 // Payments whose PaymentId is already stored are skipped without error.
-                lContext.InsertPaymentEntity(paymentEntity);
+                lContext.InsertNewPaymentEntity(paymentEntity);
             }
         }
 
