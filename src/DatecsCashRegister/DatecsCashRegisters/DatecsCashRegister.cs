@@ -20,7 +20,6 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
     {
         private readonly Guid _deviceId;
         private static dynamic _fP;
-        private System.Type _fPType;
 
         private CashRegisterSettings _cashRegisterSettings;
         private static DatecsCashRegisterSettings _datecsCashRegisterSettings;
