@@ -84,15 +84,22 @@ namespace DatecsCashRegisterTests
         }
 
         [Fact]
-        public void Start_ConnectsOverTcpIpAndOverCom()
+        public void Start_ConnectsOverTcpIpAndOverCom_EachDeviceToItsOwnPrinter()
         {
-            using (var till = new Till())
+            using (var till = new Till(start: false))
             {
-                Assert.Equal(State.Started, till.Device.GetDeviceInfo().State);
                 var com = till.Factory.Create(Guid.NewGuid(), FrontHost.ChooseSettings(till.Factory.DefaultDeviceSettings,
                     new Dictionary<string, string> { ["ComPortSetting"] = "3", ["DatecsCashRegisteCOMBaudRate"] = "9600" }, false));
+                till.Device.Start();
                 com.Start();
+                Assert.Equal(State.Started, till.Device.GetDeviceInfo().State);
                 Assert.Equal(State.Started, com.GetDeviceInfo().State);
+                var serial = Printer.Connected(till.Port).device_Number_Serial;
+                Assert.Equal(serial, till.Device.GetCashRegisterData().SerialNumber);
+                Assert.NotEqual(serial, com.GetCashRegisterData().SerialNumber);
+
+                com.Stop();
+                Assert.Equal(serial, till.Device.GetCashRegisterData().SerialNumber);
             }
         }
 
@@ -295,7 +302,7 @@ namespace DatecsCashRegisterTests
                 using (var till = new Till())
                 {
                     new object[] { 5, 9 }.ToList().ForEach(till.Views.Answers.Enqueue);
-                    DatecsCashRegister.InitInvoice(till.Views);
+                    ((DatecsCashRegister)till.Device).InitInvoice(till.Views);
                     var cheque = new Cheque().Item("Кафе", 5).Cash(5);
                     cheque.Task.EInvoiceType = EInvoiceType.DocumentOnly;
                     cheque.Task.CustomerDetailsInfo = new OrganizationDetailsInfo { Name = "Фирма", Code = "123", AccountingReasonCode = "BG123" };

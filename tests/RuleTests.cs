@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 using Brarovo.Front.Api.DatecsCashRegisterPlugin.Models;
@@ -93,7 +94,7 @@ namespace DatecsCashRegisterTests
         }
 
         [Fact]
-        public void Prepayment_IsSpreadOverTheLinesInTurn()
+        public void Prepayment_IsSpreadOverTheLinesInTurn_WithTheirDiscountOrIncrease()
         {
             using (var till = new Till())
             {
@@ -103,6 +104,8 @@ namespace DatecsCashRegisterTests
                 Assert.Contains("1 x 10.00 discount -2.00 = 8.00 Б", printed);
                 Assert.Contains("Авансово плащане", printed);
                 Assert.Equal(8m, till.Device.GetCashRegisterData().TotalIncomeSum);
+
+                Assert.Contains("1 x 20.00 discount -2.00 = 18.00 Б", Till.Printed(() => till.Send(new Cheque().Item("Вино", 20, adjust: 3).Prepay(5).Cash(18))));
             }
         }
 
@@ -196,8 +199,9 @@ namespace DatecsCashRegisterTests
             {
                 var cheque = new Cheque().Item("Кафе", 10).Cash(6).Card(4);
                 till.Send(cheque);
-                Assert.True(SalesValidator.IsEnoughCash(new Cheque().Cash(6).Task));
-                Assert.False(SalesValidator.IsEnoughCash(cheque.Task));
+                var device = (DatecsCashRegister)till.Device;
+                Assert.True(SalesValidator.IsEnoughCash(device, new Cheque().Cash(6).Task));
+                Assert.False(SalesValidator.IsEnoughCash(device, cheque.Task));
 
                 var printed = Till.Printed(() => Assert.Equal(Resource.NotEnoughCash,
                     Assert.Throws<PaymentActionFailedException>(() => till.Send(till.Refund(cheque))).Message));

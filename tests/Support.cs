@@ -15,7 +15,7 @@ using Brarovo.Front.Api.Host;
 using Brarovo.Front.Api.UI;
 using Xunit;
 
-// The plug-in keeps its driver object and the host's context in static fields, so tests run one at a time.
+// The plug-in keeps the host's context in a static field, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DatecsCashRegisterTests

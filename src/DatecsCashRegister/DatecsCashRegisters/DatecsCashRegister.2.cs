@@ -35,7 +35,12 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         /// Отправка команды на выполнение драйверу.
         /// </summary>
         /// <param name="action">Результат выполнения команды драйвером.</param>
-        private static void ExecuteCommand(Func<object> action)
+        private void ExecuteCommand(Func<object> action)
+        {
+            ExecuteCommand(_fP, action);
+        }
+
+        private static void ExecuteCommand(dynamic fP, Func<object> action)
         {
             var commandName = PluginHelpers.GetMethodName(action.GetMethodInfo().Name);
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + "." + commandName + " :: started");
@@ -47,7 +52,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             {
                 try
                 {
-                    ExecuteCommands.CmdCommand(_fP, 32, "", ref errText);
+                    ExecuteCommands.CmdCommand(fP, 32, "", ref errText);
                     errCode = ((DatecsCashRegisterTypes.ErrorCode)int.Parse(errText.Split(',')[1])).ToString();
                 }
                 catch (Exception ex)
@@ -57,7 +62,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 
                 PluginContext.Log.Error(MethodBase.GetCurrentMethod().Name + "." + commandName + " :: Command not executed.");
                 PluginContext.Log.Error(MethodBase.GetCurrentMethod().Name + "." + commandName + " :: Error code - " + errText);
-                ExecuteReceipt.ReceiptCancel(_fP);
+                ExecuteReceipt.ReceiptCancel(fP);
                 throw new PaymentActionFailedException("LastError: " + errCode + " " + Resource.CommandNotExecutedString + " " + errText + " " + Environment.NewLine);
             }
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + "." + commandName +
@@ -136,7 +141,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         public CashRegisterResult DoBillCheque(BillTask billTask, IViewManager viewManager)
         {
             PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).",
-                MethodBase.GetCurrentMethod().Name, 0, 1), DeviceName, _deviceId);
+                MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
             return GetCashRegisterData();
         }
 

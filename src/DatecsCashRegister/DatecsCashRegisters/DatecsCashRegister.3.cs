@@ -51,7 +51,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             FiscalCommand(() => ExecuteReceipt.Sale(_fP, firstPartName, secondPartName, taxGroup, singlePrice, quantity));
         }
 
-        private static void SetDiscountOrIncrease(
+        private void SetDiscountOrIncrease(
             decimal? saleSum,
             decimal saleIncrease,
             decimal saleDiscount,
@@ -69,9 +69,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 prepaymentSum = prepaymentSum - minPrepaymentAndSum;
                 var prepaymentDiscountAmount = -minPrepaymentAndSum;
                 SalesHelper.GetDiscountOrIncreaseAmount(saleIncrease, saleDiscount, out var discountOrIncreaseAmountValue);
-                var discountOrIncreaseAmount = SalesHelper.DecimalToFormattedStrings(saleIncrease == 0
-                    ? prepaymentDiscountAmount + discountOrIncreaseAmountValue
-                    : prepaymentDiscountAmount, "F2");
+                var discountOrIncreaseAmount = SalesHelper.DecimalToFormattedStrings(prepaymentDiscountAmount + discountOrIncreaseAmountValue, "F2");
 
                 FiscalCommand(() => ExecuteReceipt.SaleDiscountOrIncrease( _fP,
                     firstPartName, 

@@ -55,8 +55,8 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: started.");
 
-            PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayOut.", DeviceName, _deviceId);
             var outputValue = string.Empty;
+            CheckStarted();
             var cash = "-" + SalesHelper.DecimalToFormattedStrings(task.Sum, "F2");
             FiscalCommand(
                 () => ExecuteCommands.CmdCommand(
@@ -64,6 +64,8 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     ref outputValue
                 )
             );
+
+            PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayOut.", DeviceName, _deviceId);
 
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: finished. : cash : {cash}. outputValue : {outputValue}");
             return GetCashRegisterData();
@@ -116,7 +118,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 }
             );
         }
-        static void InitOpenReceipt(out string operatorNumber, out string tillNumber, out string UNP)
+        void InitOpenReceipt(out string operatorNumber, out string tillNumber, out string UNP)
         {
             operatorNumber = _fP.Operator_Code.ToString();
             tillNumber = _fP.Till_Number.ToString();

@@ -58,7 +58,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             return cashRegisterResult;
         }
 
-        internal static decimal GetCashSum()
+        internal decimal GetCashSum()
         {
             string err = "";
             string cashSum = "";
@@ -67,7 +67,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             FiscalCommand(() => ExecuteCommands.GetCashInfo(_fP, ref err, ref cashSum, ref servIn, ref servOut));
             return SalesHelper.StringToDecimal(cashSum);
         }
-        internal static decimal GetTotalIncomeSum()
+        internal decimal GetTotalIncomeSum()
         {
             string Option = (0).ToString();
             string SumA = string.Empty;

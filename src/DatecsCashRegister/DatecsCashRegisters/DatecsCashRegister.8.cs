@@ -52,6 +52,11 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 			{
 				StopFiscalPrinterProcess();
 				Init();
+				_fP.set_TransportType(_isCom ? FP3530.TTransportProtocol.itCOM : FP3530.TTransportProtocol.itTCPIP);
+				if (_isCom)
+					_fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate?.ToString()));
+				else
+					_fP.set_TCPIP(_ipAddress, (ushort) this._ipPort);
 				_errorCode = _fP.OPEN_CONNECTION();
 				if (_errorCode != 0)
 				{

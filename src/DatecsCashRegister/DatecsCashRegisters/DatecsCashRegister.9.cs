@@ -60,8 +60,8 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                         (int)_fP.LastErrorEx, _fP.LastErrorExText));
                 PluginContext.Log.Error(transgressor.Message ?? "");
                 _state = State.Failure;
-                // _fP is still set here, so this call tries to close the connection again; if that
-                // succeeds, _state ends as Off rather than Failure.
+                // _fP is cleared first, so this call closes nothing again and _state stays Failure.
+                _fP = null;
                 Stop();
             }
             catch (Exception transgressor)
@@ -77,6 +77,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                         (int)_fP.LastErrorEx, _fP.LastErrorExText));
                 PluginContext.Log.Error(transgressor.Message ?? "");
                 _state = State.Failure;
+                _fP = null;
                 Stop();
             }
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + " :: finished.");

@@ -19,10 +19,10 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
     internal sealed partial class DatecsCashRegister : ICashRegister
     {
         private readonly Guid _deviceId;
-        private static dynamic _fP;
+        private dynamic _fP;
 
         private CashRegisterSettings _cashRegisterSettings;
-        private static DatecsCashRegisterSettings _datecsCashRegisterSettings;
+        private DatecsCashRegisterSettings _datecsCashRegisterSettings;
 
         private bool _isCom;
         private string _ipAddress;
@@ -95,7 +95,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             _cashRegisterInfo = PluginContext.Operations.TryGetCashRegisterInfoById(DeviceId);
         }
 
-        internal static void InitInvoice(IViewManager viewManager)
+        internal void InitInvoice(IViewManager viewManager)
         {
             var numberBeginInvoice = (NumberInputDialogResult)viewManager.ShowInputDialog(Resource.EnterBeginningInvoiceNumber, InputDialogTypes.Number);
             var numberEndInvoice = (NumberInputDialogResult)viewManager.ShowInputDialog(Resource.EnterEndInvoiceNumber, InputDialogTypes.Number);
@@ -117,29 +117,34 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             }
         }
 
-        internal static void PrintDuplicateReceipt()
+        internal void PrintDuplicateReceipt()
         {
             var outputValue = string.Empty;
             FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_DUBLICATE_RECEIPT, RECEIPT_DUBLICATE, ref outputValue));
         }
 
-        internal static void PrintDiagnosticInformation()
+        internal void PrintDiagnosticInformation()
         {
             var outputValue = string.Empty;
             var emptyInputValue = string.Empty;
             FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_DIAGNOSTIC_INFORMATION, emptyInputValue, ref outputValue));
         }
 
-        internal static void FiscalCommand(Func<object> func)
+        internal void FiscalCommand(Func<object> func)
+        {
+            FiscalCommand(_fP, func);
+        }
+
+        internal static void FiscalCommand(dynamic fP, Func<object> func)
         {
             try
             {
-                ExecuteCommand(func);
+                ExecuteCommand(fP, func);
             }
             catch (DeviceException ex)
             {
                 PluginContext.Log.Error(MethodBase.GetCurrentMethod().Name + " ::", ex);
-                ExecuteReceipt.ReceiptCancel(_fP);
+                ExecuteReceipt.ReceiptCancel(fP);
                 throw new PaymentActionFailedException(Resource.ResourceManager.GetString("CommandNotExecutedString"), false);
             }
         }
@@ -151,6 +156,9 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 
         private void CheckStarted()
         {
+            if (_state != State.Started)
+                throw new DeviceNotStartedException(Resource.ResourceManager.GetString("DeviceNotStartedString", CultureInfo.CurrentCulture));
+
             var open = "";
             var items = "";
             var amount = "";
@@ -158,9 +166,6 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             FiscalCommand(() => ExecuteCommands.TransactionStatus(_fP, STATUS_OF_THE_BIL, ref open, ref items, ref amount, ref tender));
             if (open == "1")
                 ExecuteReceipt.ReceiptCancel(_fP);
-
-            if (_state != State.Started)
-                throw new DeviceNotStartedException(Resource.ResourceManager.GetString("DeviceNotStartedString", CultureInfo.CurrentCulture));
         }
     }
 }

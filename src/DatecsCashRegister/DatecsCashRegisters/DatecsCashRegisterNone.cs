@@ -52,7 +52,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             PluginHelpers.Debug(PluginContext.Log,
                 $"{MethodBase.GetCurrentMethod().Name} :: {DeviceId} ({DeviceName}) started.");
 
-            if (!SalesValidator.IsEnoughCash(chequeTask))
+            if (!SalesValidator.IsEnoughCash(this, chequeTask))
                 throw new PaymentActionFailedException(Resource.NotEnoughCash);
 
             var isLastReceiptFiscal =  OpenFiscalRefund(chequeTask, viewManager);

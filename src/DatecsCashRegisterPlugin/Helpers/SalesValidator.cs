@@ -56,9 +56,9 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
             return true;
         }
 
-        internal static bool IsEnoughCash(ChequeTask chequeTask)
+        internal static bool IsEnoughCash(DatecsCashRegister.DatecsCashRegisters.DatecsCashRegister cashRegister, ChequeTask chequeTask)
         {
-            var fptrCashSum = DatecsCashRegister.DatecsCashRegisters.DatecsCashRegister.GetCashSum();
+            var fptrCashSum = cashRegister.GetCashSum();
             var cash = chequeTask.CashPayment + chequeTask.CardPayments.Sum(x => x.Sum);
 
             return fptrCashSum >= cash;

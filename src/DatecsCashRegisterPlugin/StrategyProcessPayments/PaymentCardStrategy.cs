@@ -29,7 +29,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
             priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
             // deviceCode and outputAmount are filled by reference and then discarded. The print
             // runs through DatecsCashRegister.FiscalCommand.
-            DatecsCashRegister.FiscalCommand(() => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
+            DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
         }
     }
 }

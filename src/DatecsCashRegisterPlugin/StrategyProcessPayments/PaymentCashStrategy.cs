@@ -29,7 +29,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
 
             priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
             // The ref outputs are discarded after the call, as in the other payment strategies.
-            DatecsCashRegister.FiscalCommand(() => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
+            DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
             var outputAmount = "";
 
             priceStr = DEFAULT_VALUE_FINAL_CHECK;
-            DatecsCashRegister.FiscalCommand(() => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
+            DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
         }
     }
 }
