@@ -313,6 +313,10 @@ namespace DatecsCashRegisterTests
                 var other = new HostOrder();
                 till.Host.Operations.Orders[other.Id] = other;
                 Assert.Null(storage.TryGetOrderEntityByOrderId(other.Id));
+                Assert.Null(storage.TryGetOrderEntityByOrderId(null));
+                var unknown = Guid.NewGuid();
+                storage.InsertOrDelete(Entity(unknown, "unknown"));
+                Assert.Equal("unknown", storage.TryGetOrderEntityByOrderId(unknown).UNP);
             }
         }
 

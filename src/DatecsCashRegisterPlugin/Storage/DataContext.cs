@@ -97,8 +97,9 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
                 {
                     // Удаляем прошлую запись, что бы не собирать различия.
                     Orders.DeleteOnSubmit(existState);
-                    // The delete and the insert go through one SubmitChanges, so they are
-                    // committed together.
+                    // The delete is submitted before the insert: one SubmitChanges can't delete
+                    // and insert rows with the same key.
+                    SubmitChanges();
                     Orders.InsertOnSubmit(order);
                 }
                 SubmitChanges();
@@ -169,15 +170,16 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
                 //В базе ищем его по ветке строна-сторно
                 var Result = Orders.FirstOrDefault(item => (item.OrderId == orderId) || (item.Id == orderId));
 
-                if (Result == null)
+                if (Result == null && orderId.HasValue)
                 {
                     //если не нашли заказ
                     //по запрошеному guid то по всем сохраненным Id
                     //найти тот заказ, который стоврнирован запрошенным
                     var _order = PluginContext.Operations.TryGetOrderById(orderId.Value);
-                    // On a miss, this asks the front API for the order and searches both columns
-                    // for its StornedOrderId.
-                    Result = Orders.FirstOrDefault(item => (item.Id == _order.StornedOrderId) || (item.OrderId == _order.StornedOrderId));
+                    // On a miss, this asks the front API for the order and, if it knows the order,
+                    // searches both columns for its StornedOrderId.
+                    if (_order != null)
+                        Result = Orders.FirstOrDefault(item => (item.Id == _order.StornedOrderId) || (item.OrderId == _order.StornedOrderId));
                 }
                 return Result;
             });

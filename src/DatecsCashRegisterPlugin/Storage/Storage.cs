@@ -269,7 +269,10 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         {
             // Returns the highest stored invoice number, or 1 when none exist. The caller derives
             // the next number.
-            return this.GetDataContext(new SqlCeConnection(_connectionString)).GetLastOrDefaultInvoiceNumber();
+            using (var lContext = this.GetDataContext())
+            {
+                return lContext.GetLastOrDefaultInvoiceNumber();
+            }
         }
 
         /// <summary>
@@ -280,7 +283,10 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         internal void UpdateGuid(Guid orderId, Guid PastOrderId)
         {
             // Writes orderId into the former-id column of the row found for PastOrderId.
-            this.GetDataContext(new SqlCeConnection(_connectionString)).UpdateGuid(orderId, PastOrderId);
+            using (var lContext = this.GetDataContext())
+            {
+                lContext.UpdateGuid(orderId, PastOrderId);
+            }
         }
 
         /// <summary>
@@ -291,7 +297,10 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         internal OrderEntity TryGetOrderStateBeStornedOrderId(Guid? stornedOrderId)
         {
             // Matches only the current-id column, unlike TryGetOrderEntityByOrderId.
-            return this.GetDataContext(new SqlCeConnection(_connectionString)).TryGetOrderStateBeStornedOrderId(stornedOrderId);
+            using (var lContext = this.GetDataContext())
+            {
+                return lContext.TryGetOrderStateBeStornedOrderId(stornedOrderId);
+            }
         }
 
         /// <summary>
@@ -303,7 +312,10 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         {
             // Matches current or former id, then falls back to the order that the requested one
             // storned.
-            return this.GetDataContext(new SqlCeConnection(_connectionString)).GetDataContext(orderId);
+            using (var lContext = this.GetDataContext())
+            {
+                return lContext.GetDataContext(orderId);
+            }
         }
     }
 }
