@@ -82,7 +82,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
 
         private CashRegisterSettings InitDefaultDeviceSettings()
         {
-            const int OFFLINE_FORMAT = 42;
+            const int DefaultFont0Width = 42;
             const int MaxFont0Width = 100;
             const int MinFont0Width = 10;
             // Settings is filled with every public static field of DatecsCashRegisterSettings,
@@ -101,7 +101,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
             result.Font0Width = new DeviceNumberSetting
             {
                 Name = nameof(CashRegisterSettings.Font0Width),
-                Value = OFFLINE_FORMAT,
+                Value = DefaultFont0Width,
                 Label = Resource.ResourceManager.GetString("SymbolsPerRowString", CultureInfo.CurrentCulture),
                 MaxValue = MaxFont0Width,
                 MinValue = MinFont0Width,
@@ -138,14 +138,14 @@ namespace Brarovo.Front.Api.DatecsCashRegister
             // Each enum member becomes a payment type. Its Id is the numeric value as text and its
             // Name is the member name, so a member with value 2 gets Id "2". TryParse cannot fail
             // here because the names come from the same enum.
-            var r = Enum.GetNames(typeof(DatecsCashRegisterTypes.PaymentMode));
-            foreach (var item in r)
+            var names = Enum.GetNames(typeof(DatecsCashRegisterTypes.PaymentMode));
+            foreach (var item in names)
             { 
-                Enum.TryParse(item, out DatecsCashRegisterTypes.PaymentMode pT);
+                Enum.TryParse(item, out DatecsCashRegisterTypes.PaymentMode paymentMode);
                 result.Add(new FiscalRegisterPaymentType()
                 {
-                    Id = ((int)pT).ToString(),
-                    Name = pT.ToString()
+                    Id = ((int)paymentMode).ToString(),
+                    Name = paymentMode.ToString()
                 });
             }
             return result;

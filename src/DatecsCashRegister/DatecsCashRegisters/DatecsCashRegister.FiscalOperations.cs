@@ -129,10 +129,10 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     ref output
                 )
             );
-            var getChequeNumber = SalesHelper.TryGetLastChequeNumber(output);
+            var lastChequeNumber = SalesHelper.TryGetLastChequeNumber(output);
             UNP = SalesHelper.GetUNP(
                 _fP,
-                getChequeNumber, operatorNumber
+                lastChequeNumber, operatorNumber
             );
         }
         #endregion

@@ -52,7 +52,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} :: started.");
 
-            var EILType = '^'.ToString();
+            var EIKType = '^'.ToString();
             var sellerName = chequeTask.CashierName;
 
             string customerAddress;
@@ -83,7 +83,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 clientName = chequeTask?.CustomerDetailsInfo?.Name?.SubStrMaxLength() ?? string.Empty;
             }
 
-            FiscalCommand(() => ExecuteReceiptInvoice.PrintClientInfo(_fP, EILType, EIK, sellerName, receiverName, clientName, taxNo, customerAddress));
+            FiscalCommand(() => ExecuteReceiptInvoice.PrintClientInfo(_fP, EIKType, EIK, sellerName, receiverName, clientName, taxNo, customerAddress));
 
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} :: finished.");
         }

@@ -244,17 +244,17 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             var list = PluginItemFactory.GetOrderItems(order);
             foreach (Item item in list)
             {
-                var _code = !string.IsNullOrEmpty(item.TaxId) ? item.TaxId : "Б";
-                var Qty = SalesHelper.DecimalToFormattedStrings(item.Amount, "F3");
-                var Price = SalesHelper.DecimalToFormattedStrings(item.Price, "F2");
-                PrintReceiptLine(item.NameProduct, (decimal)item.ResultSum, item.Discount, item.Increase, _code, Price, Qty, ref prepaymentSum);
+                var taxGroup = !string.IsNullOrEmpty(item.TaxId) ? item.TaxId : "Б";
+                var quantity = SalesHelper.DecimalToFormattedStrings(item.Amount, "F3");
+                var singlePrice = SalesHelper.DecimalToFormattedStrings(item.Price, "F2");
+                PrintReceiptLine(item.NameProduct, (decimal)item.ResultSum, item.Discount, item.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
 
                 foreach (var fiscalModifier in item.Modifiers)
                 {
-                    _code = !string.IsNullOrEmpty(fiscalModifier.TaxId) ? fiscalModifier.TaxId : "Б";
-                    Qty = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Amount, "F3");
-                    Price = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Price, "F2");
-                    PrintReceiptLine((fiscalModifier.NameProduct), (decimal)fiscalModifier.ResultSum, fiscalModifier.Discount, fiscalModifier.Increase, _code, Price, Qty, ref prepaymentSum);
+                    taxGroup = !string.IsNullOrEmpty(fiscalModifier.TaxId) ? fiscalModifier.TaxId : "Б";
+                    quantity = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Amount, "F3");
+                    singlePrice = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Price, "F2");
+                    PrintReceiptLine((fiscalModifier.NameProduct), (decimal)fiscalModifier.ResultSum, fiscalModifier.Discount, fiscalModifier.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
                 }
                 // завершают любую продажу позиции
                 FiscalCommand(() => ExecuteReceipt.ReceiptDividerLine(_fP));

@@ -22,12 +22,12 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 
             _state = Data.Device.State.Starting;
 
-            bool modeParam = true;
+            bool isOpened = true;
             try
             {
                 Init();
-                modeParam = OpenDevice();
-                if (!_fP.checkDeviceStatusOnCheckConnection || !modeParam)
+                isOpened = OpenDevice();
+                if (!_fP.checkDeviceStatusOnCheckConnection || !isOpened)
                 {
                     PluginContext.Log.InfoFormat($"{MethodBase.GetCurrentMethod()?.Name} :: Device: {DeviceName} ({DeviceId}) wasn't started.");
                     PluginContext.Log.Error($"{MethodBase.GetCurrentMethod()?.Name} :: Error code - {(int)_fP.lastError_Code}, Error text - {_fP.lastError_Message}");

@@ -51,20 +51,20 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     _state = State.Off;
                 }
             }
-            catch (DeviceException transgressor)
+            catch (DeviceException ex)
             {
                 PluginContext.Log.Error(string.Format("{0}: {1} ({2}) was stopped, because printer couldn't be open.", MethodBase.GetCurrentMethod().Name, DeviceName, DeviceId));
                 PluginContext.Log.Error(string.Format("{0} :: Error code - {1}, Error text - {2}", MethodBase.GetCurrentMethod().Name, (int)_fP.LastError, _fP.LastErrorText));
                 PluginContext.Log.Error(
                     string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name,
                         (int)_fP.LastErrorEx, _fP.LastErrorExText));
-                PluginContext.Log.Error(transgressor.Message ?? "");
+                PluginContext.Log.Error(ex.Message ?? "");
                 _state = State.Failure;
                 // _fP is cleared first, so this call closes nothing again and _state stays Failure.
                 _fP = null;
                 Stop();
             }
-            catch (Exception transgressor)
+            catch (Exception ex)
             {
                 PluginContext.Log.Error(
                     string.Format("{0}: {1} ({2}) internal error.", MethodBase.GetCurrentMethod().Name, DeviceName,
@@ -75,7 +75,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 PluginContext.Log.Error(
                     string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name,
                         (int)_fP.LastErrorEx, _fP.LastErrorExText));
-                PluginContext.Log.Error(transgressor.Message ?? "");
+                PluginContext.Log.Error(ex.Message ?? "");
                 _state = State.Failure;
                 _fP = null;
                 Stop();

@@ -15,11 +15,11 @@ namespace Brarovo.Front.Api.DatecsCashRegister.Helpers
         };
 
         internal static void Debug(this ILog log, object data,
-            [CallerMemberName] string ClassName = "", [CallerLineNumber] long LineNumber = 0,
+            [CallerMemberName] string memberName = "", [CallerLineNumber] long LineNumber = 0,
             [CallerFilePath] string filename = "")
         {
             string Msg = JsonConvert.SerializeObject(data, jsonSerializerSettings);
-            Debug(log, $"{ClassName} (file:{Path.GetFileName(filename)} , line {LineNumber}) ::\n{Msg}");
+            Debug(log, $"{memberName} (file:{Path.GetFileName(filename)} , line {LineNumber}) ::\n{Msg}");
         }
 
         //Pattern for replace method name

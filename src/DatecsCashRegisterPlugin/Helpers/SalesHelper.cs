@@ -66,9 +66,9 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
 
             if (IsInvoice(chequeTask))
             {
-                var comand = "";
-                ExecuteCommands.GetCurrentInfo(_fP, ref comand);
-                invoiceNumber = TryGetLastChequeNumber(comand);
+                var invNumber = "";
+                ExecuteCommands.GetCurrentInfo(_fP, ref invNumber);
+                invoiceNumber = TryGetLastChequeNumber(invNumber);
                 invoiceNumber--;
             }
 

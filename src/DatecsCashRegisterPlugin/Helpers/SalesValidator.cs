@@ -58,10 +58,10 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
 
         internal static bool IsEnoughCash(DatecsCashRegister.DatecsCashRegisters.DatecsCashRegister cashRegister, ChequeTask chequeTask)
         {
-            var fptrCashSum = cashRegister.GetCashSum();
+            var cashSum = cashRegister.GetCashSum();
             var cash = chequeTask.CashPayment + chequeTask.CardPayments.Sum(x => x.Sum);
 
-            return fptrCashSum >= cash;
+            return cashSum >= cash;
         }
 
         public static bool ValidateSale(ChequeSale sale, bool IsPaymentTypeFastReplacement)

@@ -88,7 +88,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
             {
                 // The lookup matches OrderId or the former Id, with a storno fallback, so the row
                 // found may have a different key than order.OrderId.
-                var existState = GetDataContext(order.OrderId);
+                var existState = TryGetOrderEntityByOrderId(order.OrderId);
                 if (existState == null)
                 {
                     Orders.InsertOnSubmit(order);
@@ -133,7 +133,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
             // OrderId primary key is never changed.
             ExecuteDatabaseOperation(() =>
             {
-                var entity = GetDataContext(PastOrderId);
+                var entity = TryGetOrderEntityByOrderId(PastOrderId);
 
                 if (entity != null)
                 {
@@ -162,26 +162,26 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         /// </summary>
         /// <param name="orderId">id заказа</param>
         /// <returns>возвращает OrderEntity</returns>
-        internal OrderEntity GetDataContext(Guid? orderId)
+        internal OrderEntity TryGetOrderEntityByOrderId(Guid? orderId)
         {
             return ExecuteDatabaseOperation(() =>
             {
                 //Для сменившихся Id ищем по Id
                 //В базе ищем его по ветке строна-сторно
-                var Result = Orders.FirstOrDefault(item => (item.OrderId == orderId) || (item.Id == orderId));
+                var result = Orders.FirstOrDefault(item => (item.OrderId == orderId) || (item.Id == orderId));
 
-                if (Result == null && orderId.HasValue)
+                if (result == null && orderId.HasValue)
                 {
                     //если не нашли заказ
                     //по запрошеному guid то по всем сохраненным Id
                     //найти тот заказ, который стоврнирован запрошенным
-                    var _order = PluginContext.Operations.TryGetOrderById(orderId.Value);
+                    var order = PluginContext.Operations.TryGetOrderById(orderId.Value);
                     // On a miss, this asks the front API for the order and, if it knows the order,
                     // searches both columns for its StornedOrderId.
-                    if (_order != null)
-                        Result = Orders.FirstOrDefault(item => (item.Id == _order.StornedOrderId) || (item.OrderId == _order.StornedOrderId));
+                    if (order != null)
+                        result = Orders.FirstOrDefault(item => (item.Id == order.StornedOrderId) || (item.OrderId == order.StornedOrderId));
                 }
-                return Result;
+                return result;
             });
         }
 

@@ -314,7 +314,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
             // storned.
             using (var lContext = this.GetDataContext())
             {
-                return lContext.GetDataContext(orderId);
+                return lContext.TryGetOrderEntityByOrderId(orderId);
             }
         }
     }
