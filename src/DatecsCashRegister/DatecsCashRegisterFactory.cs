@@ -138,8 +138,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
             // Each enum member becomes a payment type. Its Id is the numeric value as text and its
             // Name is the member name, so a member with value 2 gets Id "2". TryParse cannot fail
             // here because the names come from the same enum.
-            var names = Enum.GetNames(typeof(DatecsCashRegisterTypes.PaymentMode));
-            foreach (var item in names)
+            foreach (var item in Enum.GetNames(typeof(DatecsCashRegisterTypes.PaymentMode)))
             { 
                 Enum.TryParse(item, out DatecsCashRegisterTypes.PaymentMode paymentMode);
                 result.Add(new FiscalRegisterPaymentType()

@@ -52,7 +52,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} :: started.");
 
-            var EIKType = '^'.ToString();
+            var EIKType = "^";
             var sellerName = chequeTask.CashierName;
 
             string customerAddress;

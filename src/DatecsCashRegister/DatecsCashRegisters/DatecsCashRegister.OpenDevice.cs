@@ -72,7 +72,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 				throw new DeviceNotStartedException(DatecsCashRegisterPlugin.Resourses.Resource.ResourceManager.GetString("ConnectionFailedString", CultureInfo.CurrentCulture));
 			}
 
-			PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}) was opened", System.Reflection.MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
+			PluginContext.Log.InfoFormat("{0} :: Device: {1} ({2}) was opened", System.Reflection.MethodBase.GetCurrentMethod().Name, DeviceName, _deviceId);
 			PluginContext.Log.Info(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: finished.");
 			return open_isCorrect;
 		}

@@ -140,8 +140,8 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         /// <returns></returns>
         public CashRegisterResult DoBillCheque(BillTask billTask, IViewManager viewManager)
         {
-            PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).",
-                MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
+            PluginContext.Log.InfoFormat("{0} :: Device: {1} ({2}).",
+                MethodBase.GetCurrentMethod().Name, DeviceName, _deviceId);
             return GetCashRegisterData();
         }
 
@@ -247,14 +247,14 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                 var taxGroup = !string.IsNullOrEmpty(item.TaxId) ? item.TaxId : "Б";
                 var quantity = SalesHelper.DecimalToFormattedStrings(item.Amount, "F3");
                 var singlePrice = SalesHelper.DecimalToFormattedStrings(item.Price, "F2");
-                PrintReceiptLine(item.NameProduct, (decimal)item.ResultSum, item.Discount, item.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
+                PrintReceiptLine(item.NameProduct, item.ResultSum, item.Discount, item.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
 
                 foreach (var fiscalModifier in item.Modifiers)
                 {
                     taxGroup = !string.IsNullOrEmpty(fiscalModifier.TaxId) ? fiscalModifier.TaxId : "Б";
                     quantity = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Amount, "F3");
                     singlePrice = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Price, "F2");
-                    PrintReceiptLine((fiscalModifier.NameProduct), (decimal)fiscalModifier.ResultSum, fiscalModifier.Discount, fiscalModifier.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
+                    PrintReceiptLine(fiscalModifier.NameProduct, fiscalModifier.ResultSum, fiscalModifier.Discount, fiscalModifier.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
                 }
                 // завершают любую продажу позиции
                 FiscalCommand(() => ExecuteReceipt.ReceiptDividerLine(_fP));

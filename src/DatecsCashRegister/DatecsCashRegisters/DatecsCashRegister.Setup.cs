@@ -32,7 +32,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
       var totalIncomeSum = GetTotalIncomeSum();
       return new VerifierState
       {
-        TotalIncomeSum = (decimal?) totalIncomeSum
+        TotalIncomeSum = totalIncomeSum
       };
     }
 

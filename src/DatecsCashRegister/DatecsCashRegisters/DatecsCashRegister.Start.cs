@@ -37,11 +37,11 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     throw new DeviceNotStartedException(Resourses.Resource.ResourceManager.GetString("ConnectionFailedString", CultureInfo.CurrentCulture));
                 }
                 _state = Data.Device.State.Started;
-                PluginContext.Log.Info(string.Format($"{MethodBase.GetCurrentMethod()?.Name} :: Device: {DeviceName} ({DeviceId}) was started"));
+                PluginContext.Log.Info($"{MethodBase.GetCurrentMethod()?.Name} :: Device: {DeviceName} ({DeviceId}) was started");
             }
             catch (DeviceException ex)
             {
-                PluginContext.Log.Error(string.Format($"{MethodBase.GetCurrentMethod()?.Name}: {DeviceName} ({DeviceId}) was stopped, because printer couldn't be open."));
+                PluginContext.Log.Error($"{MethodBase.GetCurrentMethod()?.Name}: {DeviceName} ({DeviceId}) was stopped, because printer couldn't be open.");
 
                 if (_fP != null)
                 {
@@ -55,7 +55,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             }
             catch (Exception ex)
             {
-                PluginContext.Log.Error(string.Format($"{MethodBase.GetCurrentMethod()?.Name}: {DeviceName} ({DeviceId}) internal error."));
+                PluginContext.Log.Error($"{MethodBase.GetCurrentMethod()?.Name}: {DeviceName} ({DeviceId}) internal error.");
                 PluginContext.Log.Error(ex.Message ?? "");
                 _state = Data.Device.State.Failure;
                 Stop();

@@ -69,7 +69,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         }
         internal decimal GetTotalIncomeSum()
         {
-            string Option = (0).ToString();
+            string Option = "0";
             string SumA = string.Empty;
             string SumB = string.Empty;
             string SumC = string.Empty;
@@ -107,7 +107,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         {
             PluginHelpers.Debug(PluginContext.Log, System.Reflection.MethodBase.GetCurrentMethod().Name + " :: started.");
             string status = "";
-            string inputValue = 'P'.ToString();
+            string inputValue = "P";
             FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_PRINTER_STATUS, inputValue, ref status));
             Int32 errorCode = _fP.lastError_Code;
             CashRegisterStatus cashRegisterStatus = new CashRegisterStatus() { ErrorCode = errorCode, SessionStatus = Convert.ToInt32(_shiftOpenOldState), StatusBarInfo = status };
@@ -125,14 +125,14 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             {
                 State = _state,
                 Comment = this._state.ToString(),
-                Settings = (DeviceSettings) this._cashRegisterSettings,
+                Settings = this._cashRegisterSettings,
             };
 
             return deviceInfo;
         }
         public QueryInfoResult GetQueryInfo()
         {
-            PluginContext.Log.InfoFormat("Device: '{0} ({1})'. Get query info.", (object)this.DeviceName, (object)this._deviceId);
+            PluginContext.Log.InfoFormat("Device: '{0} ({1})'. Get query info.", this.DeviceName, this._deviceId);
             return new QueryInfoResult()
             {
                 SupportedCommands = new List<SupportedCommand>()
@@ -150,7 +150,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         public bool IsDrawerOpened()
         {
             string outputValue = string.Empty;
-            string inputValue = 'D'.ToString();
+            string inputValue = "D";
             FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_PRINTER_STATUS, inputValue, ref outputValue));
             if (outputValue == "1")
             {

@@ -126,8 +126,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         internal void PrintDiagnosticInformation()
         {
             var outputValue = string.Empty;
-            var emptyInputValue = string.Empty;
-            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_DIAGNOSTIC_INFORMATION, emptyInputValue, ref outputValue));
+            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_DIAGNOSTIC_INFORMATION, string.Empty, ref outputValue));
         }
 
         internal void FiscalCommand(Func<object> func)

@@ -364,7 +364,6 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands
                     return myFP.lastError_Code;
                 }
                 result = myFP.lastError_Code;
-                var Message = myFP.lastError_Message;
             }
             catch (Exception ex)
             {

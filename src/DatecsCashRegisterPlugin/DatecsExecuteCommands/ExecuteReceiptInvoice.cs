@@ -117,7 +117,6 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands
                 if (myFP.execute_Command_ByName("057_receipt_PrintClientInfo_06") != 0) return myFP.lastError_Code;
                 // After the command succeeds, the result is the driver's lastError_Code.
                 retValue = myFP.lastError_Code;
-                var r = myFP.lastError_Message;
             }
             catch (Exception exp)
             {
@@ -216,7 +215,6 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands
                 // AllReceiptCount fails.
                 if (myFP.get_OutputParam_ByName("046_receipt_StornoOpen_A16", "StornoReceiptCount", ref StornoReceiptCount) != 0) return myFP.lastError_Code;
                 retValue = myFP.lastError_Code;
-                var e = myFP.lastError_Message;
             }
             catch (Exception exp)
             {

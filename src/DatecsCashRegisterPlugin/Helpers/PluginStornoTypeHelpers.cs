@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
 
             try
             {
-                return Enum.TryParse(actions[index], true, out StornoType stornoType) ? ((char)stornoType).ToString() : 'R'.ToString();
+                return Enum.TryParse(actions[index], true, out StornoType stornoType) ? ((char)stornoType).ToString() : ((char)StornoType.Refund).ToString();
             }
             catch (Exception)
             {

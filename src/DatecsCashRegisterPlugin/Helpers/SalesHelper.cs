@@ -139,8 +139,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
 
         public static bool IsInvoice(ChequeTask chequeTask)
         {
-            var result = chequeTask.EInvoiceType == EInvoiceType.Document || chequeTask.EInvoiceType == EInvoiceType.DocumentOnly;
-            return result;
+            return chequeTask.EInvoiceType == EInvoiceType.Document || chequeTask.EInvoiceType == EInvoiceType.DocumentOnly;
         }
 
         public static bool IsRefund(ChequeTask chequeTask)

@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Models
         {
             // The primary component always comes first, then the second half only when one exists.
             yield return this;
-            if (this.IsHalf == true)
+            if (this.IsHalf)
             {
                 yield return SecondaryComponent;
             }

@@ -18,7 +18,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Storage
         /// Returned when no invoice rows exist. An empty table gives 1, and stored invoices 3 and 7
         /// give 7, the last number rather than the next.
         /// </summary>
-        private int FIRST_INVOICE = 1;
+        private const int FIRST_INVOICE = 1;
 
         private static ILog Log { get { return PluginContext.Log; } }
 

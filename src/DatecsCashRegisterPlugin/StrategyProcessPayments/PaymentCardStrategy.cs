@@ -4,6 +4,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
     using Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters;
     using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
     using Brarovo.Front.Api.DatecsCashRegisterPlugin.Interface;
+    using Brarovo.Front.Api.DatecsCashRegisterPlugin.Model;
     using Helpers = Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 
     public sealed class PaymentCardStrategy : IPaymentProcessingStrategy
@@ -19,14 +20,13 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
         {
             // A sale prints with PaidName.D and a refund with PaidName.P. P is the same mode the
             // cash strategy always uses.
-            var paidMode = string.Concat(!isRefund ? Brarovo.Front.Api.DatecsCashRegisterPlugin.Model.PaidName.D : Brarovo.Front.Api.DatecsCashRegisterPlugin.Model.PaidName.P);
-            var priceStr = string.Empty;
+            var paidMode = (!isRefund ? PaidName.D : PaidName.P).ToString();
             var deviceCode = "";
             var outputAmount = "";
 
             // The "F2" format string asks for two fixed decimal places for the sum given at
             // construction.
-            priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
+            var priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
             // deviceCode and outputAmount are filled by reference and then discarded. The print
             // runs through DatecsCashRegister.FiscalCommand.
             DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));

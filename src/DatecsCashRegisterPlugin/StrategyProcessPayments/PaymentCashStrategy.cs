@@ -4,6 +4,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
     using Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters;
     using Brarovo.Front.Api.DatecsCashRegisterPlugin.DatecsExecuteCommands;
     using Brarovo.Front.Api.DatecsCashRegisterPlugin.Interface;
+    using Brarovo.Front.Api.DatecsCashRegisterPlugin.Model;
     using Helpers = Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers;
 
     /// <summary>
@@ -22,12 +23,11 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
         {
             // Unlike the card strategy, cash ignores isRefund. Sales and refunds both print with
             // PaidName.P.
-            var paidMode = string.Concat(Brarovo.Front.Api.DatecsCashRegisterPlugin.Model.PaidName.P);
-            var priceStr = string.Empty;
+            var paidMode = PaidName.P.ToString();
             var deviceCode = "";
             var outputAmount = "";
 
-            priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
+            var priceStr = Helpers.SalesHelper.DecimalToFormattedStrings(_sum, "F2");
             // The ref outputs are discarded after the call, as in the other payment strategies.
             DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
         }

@@ -24,13 +24,11 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.StrategyProcessPayments
         /// </summary>
         public void Process(CFD_BGR _fP, bool isRefund)
         {
-            var paidMode = string.Concat(PaidName.P);
-            var priceStr = string.Empty;
+            var paidMode = PaidName.P.ToString();
             var deviceCode = "";
             var outputAmount = "";
 
-            priceStr = DEFAULT_VALUE_FINAL_CHECK;
-            DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, priceStr, ref deviceCode, ref outputAmount));
+            DatecsCashRegister.FiscalCommand(_fP, () => ExecuteReceipt.PrintPayment(_fP, paidMode, DEFAULT_VALUE_FINAL_CHECK, ref deviceCode, ref outputAmount));
         }
     }
 }
