@@ -78,7 +78,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             CheckStarted();
             FiscalCommand(
                 () => ExecuteCommands.CmdCommand(
-                    _fP, CMD_Z_X_REPORT, "2",
+                    _fP, CMD_Z_X_REPORT, X_REPORNT,
                     ref errorCode
                 )
             );
@@ -96,7 +96,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             var errorCode = string.Empty;
             FiscalCommand(
                 () => ExecuteCommands.CmdCommand(
-                    _fP, CMD_Z_X_REPORT, "0",
+                    _fP, CMD_Z_X_REPORT, PRINT_Z_REPORNT,
                     ref errorCode
                 )
             );

@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 			PluginContext.Log.InfoFormat(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: started");
 			if (_fP.connected_ToDevice)
 			{
-				if (_fP.CLOSE_CONNECTION() != 0)
+				if (_fP.CLOSE_CONNECTION() != SUCCESS_RESULT)
 				{
 					PluginContext.Log.Error(string.Format("{0} :: Error code - {1}, Error text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
 					PluginContext.Log.Error(string.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", System.Reflection.MethodBase.GetCurrentMethod().Name, (int)_fP.lastError_Code, _fP.lastError_Message));
@@ -22,12 +22,12 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 			{
 				PluginContext.Log.Info(System.Reflection.MethodBase.GetCurrentMethod().Name + " :: Connecting by COM to " + (this._comPort) + ", baud is " + (this._baudRate));
 				_errorCode = _fP.set_TransportType(FP3530.TTransportProtocol.itCOM);
-				if (_errorCode != 0)
+				if (_errorCode != SUCCESS_RESULT)
 				{
 					return false;
 				}
 				_errorCode = _fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate?.ToString()));
-				if (_errorCode != 0)
+				if (_errorCode != SUCCESS_RESULT)
 				{
 					return false;
 				}
@@ -36,19 +36,19 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 			{
 				PluginContext.Log.Info(string.Format("{0} :: Connecting by TCP/IP to {1}:{2}", System.Reflection.MethodBase.GetCurrentMethod().Name, _ipAddress, _ipPort));
 				_errorCode = _fP.set_TransportType(FP3530.TTransportProtocol.itTCPIP);
-				if (_errorCode != 0)
+				if (_errorCode != SUCCESS_RESULT)
 				{
 					return false;
 				}
 				_errorCode = _fP.set_TCPIP(_ipAddress, (ushort) this._ipPort);
-				if (_errorCode != 0)
+				if (_errorCode != SUCCESS_RESULT)
 				{
 					return false;
 				}
 			}
 			_errorCode = _fP.OPEN_CONNECTION();
 			var open_isCorrect = true;
-			if (_errorCode != 0)
+			if (_errorCode != SUCCESS_RESULT)
 			{
 				StopFiscalPrinterProcess();
 				Init();
@@ -58,7 +58,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 				else
 					_fP.set_TCPIP(_ipAddress, (ushort) this._ipPort);
 				_errorCode = _fP.OPEN_CONNECTION();
-				if (_errorCode != 0)
+				if (_errorCode != SUCCESS_RESULT)
 				{
 					open_isCorrect = false;
 				}

@@ -109,7 +109,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
                     throw new PaymentActionFailedException(Resource.UnknownTaxRateString);
                 }
 
-                var taxGroupId = PluginTaxHelpers.GetTaxGroup(chequeTask, "Б", sale);
+                var taxGroupId = PluginTaxHelpers.GetTaxGroup(chequeTask, PARTIAL_PAYMENT_VAT_DEFAULT, sale);
                 var singlePrice = SalesHelper.DecimalToFormattedStrings(sale.Price, "F2");
                 var quantity = SalesHelper.DecimalToFormattedStrings(sale.Amount, "F3");
 

@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             {
                 _fP.open_InvoiceReceipt();
                 InitOpenReceipt(out operatorNumber, out tillNumber, out UNP);
-                FiscalCommand(() => ExecuteReceiptInvoice.Open(_fP, operatorNumber, OPERATOR_PASSWORD, tillNumber, "I", UNP, ref allReceiptCount, ref fiscalReceiptCount));
+                FiscalCommand(() => ExecuteReceiptInvoice.Open(_fP, operatorNumber, OPERATOR_PASSWORD, tillNumber, EXTENDED_INVOICE_RECEIPT, UNP, ref allReceiptCount, ref fiscalReceiptCount));
                 _fiscalReceiptCount = fiscalReceiptCount;
                 _uNP = UNP;
             }

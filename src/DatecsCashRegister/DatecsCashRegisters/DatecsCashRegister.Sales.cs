@@ -48,7 +48,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             string errCode = string.Empty;
             string errText = "";
 
-            if (commandResult != 0)
+            if (commandResult != SUCCESS_RESULT)
             {
                 try
                 {
@@ -244,14 +244,14 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             var list = PluginItemFactory.GetOrderItems(order);
             foreach (Item item in list)
             {
-                var taxGroup = !string.IsNullOrEmpty(item.TaxId) ? item.TaxId : "Б";
+                var taxGroup = !string.IsNullOrEmpty(item.TaxId) ? item.TaxId : PARTIAL_PAYMENT_VAT_DEFAULT;
                 var quantity = SalesHelper.DecimalToFormattedStrings(item.Amount, "F3");
                 var singlePrice = SalesHelper.DecimalToFormattedStrings(item.Price, "F2");
                 PrintReceiptLine(item.NameProduct, item.ResultSum, item.Discount, item.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);
 
                 foreach (var fiscalModifier in item.Modifiers)
                 {
-                    taxGroup = !string.IsNullOrEmpty(fiscalModifier.TaxId) ? fiscalModifier.TaxId : "Б";
+                    taxGroup = !string.IsNullOrEmpty(fiscalModifier.TaxId) ? fiscalModifier.TaxId : PARTIAL_PAYMENT_VAT_DEFAULT;
                     quantity = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Amount, "F3");
                     singlePrice = SalesHelper.DecimalToFormattedStrings(fiscalModifier.Price, "F2");
                     PrintReceiptLine(fiscalModifier.NameProduct, fiscalModifier.ResultSum, fiscalModifier.Discount, fiscalModifier.Increase, taxGroup, singlePrice, quantity, ref prepaymentSum);

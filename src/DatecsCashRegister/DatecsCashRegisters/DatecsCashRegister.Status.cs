@@ -152,7 +152,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             string outputValue = string.Empty;
             string inputValue = "D";
             FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_PRINTER_STATUS, inputValue, ref outputValue));
-            if (outputValue == "1")
+            if (outputValue == OPEN_DRAWER)
             {
                 return true;
             }

@@ -163,7 +163,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
             var amount = "";
             var tender = "";
             FiscalCommand(() => ExecuteCommands.TransactionStatus(_fP, STATUS_OF_THE_BIL, ref open, ref items, ref amount, ref tender));
-            if (open == "1")
+            if (open == OPEN_TRANSACTION)
                 ExecuteReceipt.ReceiptCancel(_fP);
         }
     }
