@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister
                     .RegisterChequeTaskProcessor(chequeTaskProcessor));
                 _subscriptions.Add(PluginContext.Operations
                     .RegisterCashRegisterFactory(cashRegisterFactory));
-                _subscriptions.Add(PluginContext.Notifications.CurrentCultureChanged.Subscribe(xc => ReinitializeCultureSubscribe(xc.Item1, xc.Item2)));
+                _subscriptions.Add(PluginContext.Notifications.CurrentCultureChanged.Subscribe(cultures => ReinitializeCultureSubscribe(cultures.Item1, cultures.Item2)));
             }
             catch (Exceptions.PaymentSystemRegistrationException ex)
             {

@@ -26,7 +26,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 				{
 					return false;
 				}
-				_errorCode = _fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate?.ToString()));
+				_errorCode = _fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate));
 				if (_errorCode != SUCCESS_RESULT)
 				{
 					return false;
@@ -54,7 +54,7 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
 				Init();
 				_fP.set_TransportType(_isCom ? FP3530.TTransportProtocol.itCOM : FP3530.TTransportProtocol.itTCPIP);
 				if (_isCom)
-					_fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate?.ToString()));
+					_fP.set_RS232(int.Parse(_comPort), int.Parse(_baudRate));
 				else
 					_fP.set_TCPIP(_ipAddress, (ushort) this._ipPort);
 				_errorCode = _fP.OPEN_CONNECTION();

@@ -31,7 +31,6 @@ namespace Brarovo.Front.Api.DatecsCashRegister.DatecsCashRegisters
         private string _baudRate;
         private Storage _storage;
         private int _errorCode;
-        private string _errorCodeMessage;
         private string _fiscalReceiptCount;
         private string _uNP;
 

@@ -24,7 +24,7 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
             }
             catch (Exception)
             {
-                throw new Exception($"{Resource.CommandNotExecutedString ?? string.Empty}");
+                throw new Exception(Resource.CommandNotExecutedString ?? string.Empty);
             }
         }
     }

@@ -113,16 +113,12 @@ namespace Brarovo.Front.Api.DatecsCashRegisterPlugin.Helpers
 
         public static string GetCustomerAddress(Brarovo.Front.Api.Data.Payments.OrganizationDetailsInfo customerDetails)
         {
-            var customerAddress = string.Empty;
             if (customerDetails == null)
             {
-                return customerAddress;
+                return string.Empty;
             }
 
-            customerAddress += string.IsNullOrEmpty(customerDetails.Address) ? "-------" : customerDetails.Address.SubStrMaxLength();
-
-
-            return customerAddress;
+            return string.IsNullOrEmpty(customerDetails.Address) ? "-------" : customerDetails.Address.SubStrMaxLength();
         }
 
         public static decimal StringToDecimal(string cashSum)
